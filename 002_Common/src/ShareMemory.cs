@@ -190,6 +190,7 @@ namespace Common
             {
                 UnmapViewOfFile(_data);
                 CloseHandle(_sharedmemoryfile);
+                _init = false;
             }
         }
 

@@ -4,7 +4,8 @@
  * Common.dll.config maps Kernel32.dll to this library with a dllmap entry.
  *
  * Each named object starts with a header that counts the open handles of all processes; like
- * a Windows mapping, the object is removed (shm_unlink) when its last handle is closed.
+ * a Windows mapping, the object is removed (shm_unlink) when its last handle is closed. Unlike
+ * Windows, a process that ends without CloseHandle leaves its count behind.
  */
 #include <fcntl.h>
 #include <pthread.h>
