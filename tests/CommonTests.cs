@@ -30,6 +30,76 @@ namespace Tests
             }
         }
 
+        private static byte[] Wav(int samples, double step)
+        {
+            MemoryStream stream = new MemoryStream();
+            BinaryWriter writer = new BinaryWriter(stream);
+            writer.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
+            writer.Write(36 + samples * 2);
+            writer.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
+            writer.Write(16);
+            writer.Write((short)1);
+            writer.Write((short)1);
+            writer.Write(8000);
+            writer.Write(16000);
+            writer.Write((short)2);
+            writer.Write((short)16);
+            writer.Write(System.Text.Encoding.ASCII.GetBytes("data"));
+            writer.Write(samples * 2);
+            for (int i = 0; i < samples; i++)
+            {
+                writer.Write((short)(Math.Sin(i * step) * 8000));
+            }
+            return stream.ToArray();
+        }
+
+        /// <summary>
+        /// True once the device has written at least 8 KiB, all of them the WAV's samples in order.
+        /// </summary>
+        private static bool Played(string output, byte[] wav)
+        {
+            byte[] written;
+            using (FileStream fs = new FileStream(output, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                written = new byte[fs.Length];
+                fs.Read(written, 0, written.Length);
+            }
+            return written.Length >= 8192 && written.Length <= wav.Length - 44
+                && System.Linq.Enumerable.SequenceEqual(written, System.Linq.Enumerable.Take(System.Linq.Enumerable.Skip(wav, 44), written.Length));
+        }
+
+        [Fact]
+        public void SoundPlaysOneAtATimeAndLogsAMissingFile()
+        {
+            // The sound device is ALSA's file plugin: it writes the samples played to output, 8 KiB
+            // at a time while playing and the rest when the process ends.
+            string folder = TempFolder();
+            string output = Path.Combine(folder, "out.raw");
+            File.WriteAllText(Path.Combine(folder, "asound.conf"),
+                "pcm.!default { type file; slave.pcm \"null\"; file \"" + output + "\"; format \"raw\" }\n");
+            Environment.SetEnvironmentVariable("ALSA_CONFIG_PATH", "/usr/share/alsa/alsa.conf:" + Path.Combine(folder, "asound.conf"));
+            byte[] first = Wav(16000, 0.3);
+            byte[] second = Wav(16000, 0.7);
+            string wav = Path.Combine(folder, "first.wav");
+            File.WriteAllBytes(wav, first);
+
+            string log = Path.Combine(Application.StartupPath, "log.txt");
+            MySoundPlayer.Play(Path.Combine(folder, "missing.wav"));
+            WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains("missing.wav"));
+            Assert.Contains("Exception in MySoundPlayer", File.ReadAllText(log));
+            Thread.Sleep(200);
+
+            MySoundPlayer.Play(wav);
+            MySoundPlayer.Play(new MemoryStream(second));
+            WaitFor(() => File.Exists(output) && Played(output, first));
+            Thread.Sleep(1000);
+            Assert.True(Played(output, first));
+
+            MySoundPlayer.Play(new MemoryStream(second));
+            WaitFor(() => Played(output, second));
+            Assert.True(Played(output, second));
+        }
+
         [Fact]
         public void ProfileIsSavedLoadedBackAndBackedUp()
         {
