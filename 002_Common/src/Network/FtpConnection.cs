@@ -64,7 +64,8 @@ namespace Common.Network
         /// <param name="passive">如果为 <b>true</b> ，将此请求设置为被动请求，否则设置为非被动请求。</param>
         private static FtpWebRequest CreateRequest(string uri, bool isFolder, bool passive)
         {
-            string tempStr = _uri + ":" + _port + "/" + uri;
+            // The port goes right after the host, before a folder given in Init.
+            string tempStr = (_uri.Contains("/") ? _uri.Insert(_uri.IndexOf('/'), ":" + _port) : _uri + ":" + _port) + "/" + uri;
             while (tempStr.Contains("//"))
             {
                 tempStr = tempStr.Replace("//", "/");
@@ -98,9 +99,8 @@ namespace Common.Network
                 FtpWebRequest request = CreateRequest("/", true);
                 request.Method = "PWD";
                 response = (FtpWebResponse)request.GetResponse();
-                reader = new StreamReader(response.GetResponseStream());
-                string str = reader.ReadToEnd();
-                return str;
+                // The server's PWD answer is in the status line; the response stream is empty.
+                return response.StatusDescription;
             }
             catch { return null; }
             finally

@@ -80,6 +80,7 @@ namespace Common.Network
                     ns = c.GetStream();
                     ns.ReadTimeout = 10000;
                     sr = new System.IO.StreamReader(c.GetStream());
+                    sr.ReadLine(); // 服务器的问候行
                     Byte[] bytes;
 
                     bytes = Encoding.ASCII.GetBytes("USER " + username + CRLF);
@@ -148,6 +149,7 @@ namespace Common.Network
                 ns = c.GetStream();
                 ns.ReadTimeout = 10000;
                 sr = new System.IO.StreamReader(c.GetStream());
+                sr.ReadLine(); // 服务器的问候行
                 Byte[] bytes;
 
                 bytes = Encoding.ASCII.GetBytes("USER " + username + CRLF);
@@ -254,6 +256,7 @@ namespace Common.Network
                 ns = c.GetStream();
                 ns.ReadTimeout = 10000;
                 sr = new System.IO.StreamReader(c.GetStream());
+                sr.ReadLine(); // 服务器的问候行
                 Byte[] bytes;
 
                 bytes = Encoding.ASCII.GetBytes("USER " + username + CRLF);
@@ -369,6 +372,7 @@ namespace Common.Network
                 ns = c.GetStream();
                 ns.ReadTimeout = 10000;
                 sr = new System.IO.StreamReader(c.GetStream());
+                sr.ReadLine(); // 服务器的问候行
                 Byte[] bytes;
 
                 bytes = Encoding.ASCII.GetBytes("USER " + username + CRLF);
