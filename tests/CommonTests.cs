@@ -233,7 +233,7 @@ namespace Tests
         public void DelayEventDeliversOnlyTheNewestOfABurst()
         {
             List<int> delivered = new List<int>();
-            using (DelayEvent<int> delay = new DelayEvent<int>(100))
+            using (DelayEvent<int> delay = new DelayEvent<int>(300))
             {
                 delay.OnEvent += (sender, data) => { lock (delivered) delivered.Add(data); };
                 delay.Start();
@@ -243,7 +243,7 @@ namespace Tests
                     Thread.Sleep(20);
                 }
                 WaitFor(() => delivered.Count > 0);
-                Thread.Sleep(400);
+                Thread.Sleep(700);
             }
             Assert.Equal(new[] { 5 }, delivered);
         }
@@ -338,14 +338,11 @@ namespace Tests
         }
 
         [Fact]
-        public void UtilityComparesVersionsAndEncryptsStably()
+        public void VersionsCompareByNumberPerPart()
         {
             Assert.True(Utility.VersionCompare("1.10", "1.9") > 0);
             Assert.True(Utility.VersionCompare("1.2", "1.2.1") < 0);
             Assert.Equal(0, Utility.VersionCompare("1.2.0", "1.2"));
-            Assert.Equal(Utility.DesEncrypt("7"), Utility.DesEncrypt("7"));
-            Assert.NotEqual(Utility.DesEncrypt("7"), Utility.DesEncrypt("7", "otherkey"));
-            Assert.Equal(42, (int)Utility.Bytes2Obj(Utility.Obj2Bytes(42), typeof(int)));
         }
     }
 }

@@ -64,7 +64,7 @@ namespace Common.Network
         /// <param name="passive">如果为 <b>true</b> ，将此请求设置为被动请求，否则设置为非被动请求。</param>
         private static FtpWebRequest CreateRequest(string uri, bool isFolder, bool passive)
         {
-            // The port goes right after the host, before a folder given in Init.
+            // 端口号紧跟主机名，放在 Init 指定的文件夹之前。
             string tempStr = (_uri.Contains("/") ? _uri.Insert(_uri.IndexOf('/'), ":" + _port) : _uri + ":" + _port) + "/" + uri;
             while (tempStr.Contains("//"))
             {
@@ -99,7 +99,7 @@ namespace Common.Network
                 FtpWebRequest request = CreateRequest("/", true);
                 request.Method = "PWD";
                 response = (FtpWebResponse)request.GetResponse();
-                // The server's PWD answer is in the status line; the response stream is empty.
+                // PWD 的应答在状态行中，响应流为空。
                 return response.StatusDescription;
             }
             catch { return null; }
