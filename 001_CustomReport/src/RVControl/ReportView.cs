@@ -320,8 +320,7 @@ namespace RVControl
 			AddHeaderTextCmd text = item.Command as AddHeaderTextCmd;
 			if (text != null)
 			{
-				List<string> lines = WrapLines(text.Text, text.Font);
-				Place(text, new DrawTextCmd { Text = string.Join("\n", lines.ToArray()), Font = CopyFont(text.Font) }, ContentWidth, TextHeight(lines.Count, text.Font));
+				PlaceText(text, text.Text, text.Font);
 				return;
 			}
 			float widthPercent, heightPercent;
@@ -379,9 +378,7 @@ namespace RVControl
 					AddPage(new NewPageCmd(true));
 					if (start > 0 && _continueLine != null)
 					{
-						List<string> continueLines = WrapLines(_continueLine.Text, _continueLine.Font);
-						Place(_continueLine, new DrawTextCmd { Text = string.Join("\n", continueLines.ToArray()), Font = CopyFont(_continueLine.Font) },
-							ContentWidth, TextHeight(continueLines.Count, _continueLine.Font));
+						PlaceText(_continueLine, _continueLine.Text, _continueLine.Font);
 					}
 					continue;
 				}
@@ -450,6 +447,15 @@ namespace RVControl
 				}
 			}
 			return result.ToArray();
+		}
+
+		/// <summary>
+		/// 放上一整段文字 (頁首、頁尾或接續文字)
+		/// </summary>
+		private void PlaceText(CommandBase owner, string text, Font font)
+		{
+			List<string> lines = WrapLines(text, font);
+			Place(owner, new DrawTextCmd { Text = string.Join("\n", lines.ToArray()), Font = CopyFont(font) }, ContentWidth, TextHeight(lines.Count, font));
 		}
 
 		private void Place(CommandBase owner, DrawCommandBase cmd, int width, int height)
