@@ -23,6 +23,15 @@ namespace Tests
             return element;
         }
 
+        private static T Picture<T>(int size, float widthPercent, float heightPercent) where T : IDocumentElement, new()
+        {
+            T element = new T();
+            element.SetImage(new Bitmap(size, size));
+            element.ImageWidthPercent = widthPercent;
+            element.ImageHeightPercent = heightPercent;
+            return element;
+        }
+
         private static Report NewReport(int bodyLines)
         {
             Report report = new Report();
@@ -36,17 +45,10 @@ namespace Tests
 
             ReportDocument header = new ReportDocument();
             header.Add(Element<HeaderTextElement>("HEADER"));
-            HeaderImageElement headerImage = new HeaderImageElement();
-            headerImage.SetImage(new Bitmap(10, 10));
-            headerImage.ImageWidthPercent = 10;
-            headerImage.ImageHeightPercent = 2;
-            header.Add(headerImage);
+            header.Add(Picture<HeaderImageElement>(10, 10, 2));
             ReportDocument footer = new ReportDocument();
             footer.Add(Element<FooterTextElement>("FOOTER"));
-            FooterImageElement footerImage = new FooterImageElement();
-            footerImage.SetImage(new Bitmap(10, 10));
-            footerImage.ImageHeightPercent = 2;
-            footer.Add(footerImage);
+            footer.Add(Picture<FooterImageElement>(10, 0, 2));
 
             ReportDocument body = new ReportDocument();
             body.Add(Element<TitleElement>("Title"));
@@ -56,11 +58,7 @@ namespace Tests
             body.Add(Element<ContinueLineTextElement>("(continued)"));
             body.Add(Element<TextElement>(string.Join("\n", Enumerable.Range(1, bodyLines).Select(i => "line " + i))));
             body.Add(new OffsetYElement { OutlineID = 40 });
-            ImageElement image = new ImageElement();
-            image.SetImage(new Bitmap(20, 20));
-            image.ImageWidthPercent = 50;
-            image.ImageHeightPercent = 10;
-            body.Add(image);
+            body.Add(Picture<ImageElement>(20, 50, 10));
             DataTable table = new DataTable();
             table.Columns.Add("A");
             table.Columns.Add("B");
