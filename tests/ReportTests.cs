@@ -4,6 +4,7 @@ using System.Data;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Windows.Forms;
 using CustomReport;
 using CustomReport.Commands;
@@ -111,7 +112,11 @@ namespace Tests
             string file = Path.GetTempFileName();
             NewReport(3).Write(file);
             Report read = new Report();
-            read.Read(file);
+            // Another reader holding the file open, as a second viewer would, does not stop a read.
+            using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                read.Read(file);
+            }
 
             Assert.Equal(new[] { 850, 1100, 20, 30 }, new[] { read.PageWidth, read.PageHeight, read.HeaderHeight, read.FooterHeight });
             Assert.Equal("info", read.FileInfo);
@@ -132,6 +137,13 @@ namespace Tests
             Assert.Equal(new Size(4, 3), Report.GetThumbnailImage(file).Size);
             Assert.Equal("info", Report.GetFileInfo(file));
             Assert.Equal("printer", Report.GetAccessory(file)[0]);
+
+            // A file holding a type that a report never writes is refused.
+            Report other = NewReport(1);
+            other.Accessory = new ArrayList { new Hashtable() };
+            other.Write(file);
+            Assert.Throws<SerializationException>(() => new Report().Read(file));
+            Assert.Throws<SerializationException>(() => Report.GetAccessory(file));
             File.Delete(file);
         }
 

@@ -109,11 +109,12 @@ namespace CustomReport
 		public void Read(string fileName)
 		{
 
-			using (FileStream fs = new FileStream(fileName, FileMode.Open))
+			using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
 			{
 				BinaryFormatter serializer = new BinaryFormatter();
+				serializer.Binder = new ReportSerializationBinder();
 				//讀取縮圖
-				_thumbnail = (System.Drawing.Image)serializer.Deserialize(fs);
+				ThumbnailImage = (System.Drawing.Image)serializer.Deserialize(fs);
 				//讀取檔案讀取
 				_fileiInfo = (string)serializer.Deserialize(fs);
 				//讀取附屬裝置
@@ -352,9 +353,10 @@ namespace CustomReport
 		/// <param name="fileName">報告名稱</param>
 		public static System.Drawing.Image GetThumbnailImage(string fileName)
 		{
-			using(FileStream fs = new FileStream(fileName, FileMode.Open))
+			using(FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
 			{
 				BinaryFormatter serializer = new BinaryFormatter();
+				serializer.Binder = new ReportSerializationBinder();
 				return (System.Drawing.Image)serializer.Deserialize(fs);
 			}
 		}
@@ -365,9 +367,10 @@ namespace CustomReport
 		/// <param name="fileName">報告名稱</param>
 		public static string GetFileInfo(string fileName)
 		{
-			using(FileStream fs = new FileStream(fileName, FileMode.Open))
+			using(FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
 			{
 				BinaryFormatter serializer = new BinaryFormatter();
+				serializer.Binder = new ReportSerializationBinder();
 				serializer.Deserialize(fs);
 				return (string)serializer.Deserialize(fs);
 			}
@@ -379,9 +382,10 @@ namespace CustomReport
 		/// <param name="fileName">報告名稱</param>
 		public static ArrayList GetAccessory(string fileName)
 		{
-			using(FileStream fs = new FileStream(fileName, FileMode.Open))
+			using(FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
 			{
 				BinaryFormatter serializer = new BinaryFormatter();
+				serializer.Binder = new ReportSerializationBinder();
 				serializer.Deserialize(fs);
 				serializer.Deserialize(fs);
 				return (ArrayList)serializer.Deserialize(fs);
