@@ -114,8 +114,8 @@ namespace Tests
 
             string[] uids = MailReceiver.GetAllMailUID(Server.Host, _pop3.Port, Pop3Server.User, Pop3Server.Password);
             Assert.Equal(new[] { "1", "2", "3" }, uids.Select(u => u.Split(' ')[0]));
-            Assert.Equal(Pop3Server.Subjects, MailReceiver.GetMailSubject(Server.Host, _pop3.Port, Pop3Server.User, Pop3Server.Password, new[] { 1, 2, 3 }));
-            Assert.Equal(Pop3Server.Subjects.Skip(1), MailReceiver.GetMailSubject(Server.Host, _pop3.Port, Pop3Server.User, Pop3Server.Password, new[] { "2", "3" }));
+            Assert.Equal(new[] { "First subject", null, "" }, MailReceiver.GetMailSubject(Server.Host, _pop3.Port, Pop3Server.User, Pop3Server.Password, new[] { 1, 2, 3 }));
+            Assert.Equal(new[] { null, "" }, MailReceiver.GetMailSubject(Server.Host, _pop3.Port, Pop3Server.User, Pop3Server.Password, new[] { "2", "3" }));
         }
 
         [Fact]

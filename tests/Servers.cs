@@ -106,7 +106,10 @@ namespace Tests
     {
         public const string User = "popuser";
         public const string Password = "pop-secret";
-        public static readonly string[] Subjects = { "First subject", "Second subject", "Third subject" };
+        /// <summary>
+        /// The Subject header of each mail: the second has none and the third an empty one.
+        /// </summary>
+        public static readonly string[] SubjectHeaders = { "Subject: First subject\r\n", "", "Subject:\r\n" };
 
         public Pop3Server()
         {
@@ -129,10 +132,10 @@ namespace Tests
             Directory.CreateDirectory(Path.Combine(maildir, "new"));
             Directory.CreateDirectory(Path.Combine(maildir, "tmp"));
             Directory.CreateDirectory(Path.Combine(maildir, "cur"));
-            for (int i = 0; i < Subjects.Length; i++)
+            for (int i = 0; i < SubjectHeaders.Length; i++)
             {
                 File.WriteAllText(Path.Combine(maildir, "cur", "170000000" + i + ".M" + i + "P1.tests:2,"),
-                    "From: sender@example.org\r\nTo: popuser@example.org\r\nSubject: " + Subjects[i] + "\r\n\r\nBody " + i + "\r\n");
+                    "From: sender@example.org\r\nTo: popuser@example.org\r\n" + SubjectHeaders[i] + "\r\nBody " + i + "\r\n");
             }
             Run("chown", "-R 65534:65534 " + Path.Combine(Folder, "home"));
         }

@@ -42,7 +42,8 @@ namespace Common.Network
             {
                 bw = new BackgroundWorker();
                 bw.DoWork += new DoWorkEventHandler(bw_DoWork);
-                bw.RunWorkerAsync(new object[] { pop3Address, port, username, password });
+                object[] args = new object[] { pop3Address, port, username, password, false };
+                bw.RunWorkerAsync(args);
 
                 while (bw.IsBusy)
                 {
@@ -51,7 +52,7 @@ namespace Common.Network
                 }
                 lock (_obj)
                 {
-                    returnBool = _receiveSucceeded;
+                    returnBool = (bool)args[4]; // 本次检测的结果
                     return returnBool;
                 }//lock
 
@@ -111,6 +112,7 @@ namespace Common.Network
                 }
                 finally
                 {
+                    ((object[])e.Argument)[4] = _receiveSucceeded;
                     if (Utility.IsNotNull(sr))
                     {
                         sr.Close();
@@ -284,20 +286,24 @@ namespace Common.Network
                         continue;
                     }
 
-                    while (!str.ToLower().StartsWith("subject"))
+                    // 读完整个回复（直到"."行），没有 Subject 域时为 null
+                    string subject = null;
+                    while ((str = sr.ReadLine()) != ".")
                     {
-                        str = sr.ReadLine();
                         if (str.StartsWith(ERR))
                         {
-                            list.Add(null);
+                            break;
+                        }
+                        if (subject == null && str.ToLower().StartsWith("subject"))
+                        {
+                            subject = str.Substring(str.IndexOf(":") + 1);
+                            if (subject.StartsWith(" "))
+                            {
+                                subject = subject.Substring(1);
+                            }
                         }
                     }
-                    str = str.Substring(str.IndexOf(":") + 1);
-                    if (str[0] == ' ')
-                    {
-                        str = str.Substring(1);
-                    }
-                    list.Add(str);
+                    list.Add(subject);
                 }//foreach
 
                 return list.ToArray();
@@ -401,7 +407,7 @@ namespace Common.Network
 
                 bytes = Encoding.ASCII.GetBytes("QUIT" + CRLF);
                 ns.Write(bytes, 0, bytes.Length);
-                return true;
+                return sr.ReadLine().StartsWith(OK);
             }
             catch
             {

@@ -75,7 +75,7 @@ namespace Common.Network
             }
             catch { }
             // Returns at once; the message is passed as the user state, so Completed handlers get
-            // it in e.UserState. Nothing here disposes it.
+            // it in e.UserState. Client and message are disposed after the handlers have run.
             sender.SendAsync(message, message);
         }
 
@@ -88,6 +88,8 @@ namespace Common.Network
             {
                 h(sender, e);
             }
+            ((SmtpClient)sender).Dispose();
+            ((MailMessage)e.UserState).Dispose();
         }
 
         public static bool TestSendEmail(string to, string from, string smtpAddress, int port, string username, string password)
@@ -131,7 +133,8 @@ namespace Common.Network
                 // events can be handled re-entrantly before this method returns.
                 BackgroundWorker bw = new BackgroundWorker();
                 bw.DoWork += new DoWorkEventHandler(bw_DoWork);
-                bw.RunWorkerAsync(new object[] { sender, message });
+                object[] args = new object[] { sender, message, false };
+                bw.RunWorkerAsync(args);
 
                 while (bw.IsBusy)
                 {
@@ -143,12 +146,13 @@ namespace Common.Network
                 {
                     message.Dispose();
                 }
+                sender.Dispose();
 
-                // The worker sets this static flag while holding the same lock, so the value read
-                // is the one left by the last finished attempt.
+                // The worker copies its result into this call's arguments while holding the same
+                // lock, so the value read is this attempt's own.
                 lock (_obj)
                 {
-                    return _sendSucceeded;
+                    return (bool)args[2];
                 }
             }
             catch (Exception e)
@@ -180,7 +184,7 @@ namespace Common.Network
                         object[] o = e.Argument as object[];
                         SmtpClient s = o[0] as SmtpClient;
                         MailMessage m = o[1] as MailMessage;
-                        if (m.From.Equals(m.To) && !s.Host.Contains(m.From.Host))
+                        if (m.To.Contains(m.From) && !s.Host.Contains(m.From.Host))
                         {
                             m.From = new MailAddress("test@test.com");
                         }
@@ -193,6 +197,7 @@ namespace Common.Network
                         _sendSucceeded = false;
                     }
                 }
+                ((object[])e.Argument)[2] = _sendSucceeded;
             }
         }
     }
