@@ -150,6 +150,9 @@ namespace Tests
                 string reply = client.Receive("$");
                 Assert.Contains("hello", reply);
                 Assert.DoesNotContain(reply, c => c >= '\u00FB');
+                // A character of two bytes, then more text a second later: all of it is received.
+                Assert.True(client.Send("printf 'h\\303\\251llo\\n'; sleep 1; echo $((6 * 7))\n"));
+                Assert.Contains("42", client.Receive("$"));
                 client.Close();
                 Assert.False(client.IsConnected);
             }

@@ -150,6 +150,8 @@ namespace Tests
         {
             Run("useradd", "-m -s /bin/sh " + User);
             Run("chpasswd", string.Empty, User + ":" + Password + "\n");
+            File.WriteAllText(Path.Combine(Folder, "login.sh"), "#!/bin/sh\nprintf 'Test host #1\\r\\n'\nexec /bin/login -p\n");
+            Run("chmod", "+x " + Path.Combine(Folder, "login.sh"));
             File.WriteAllText(Path.Combine(Folder, "xinetd.conf"), Config("xinetd.conf", Folder, Port));
             Start("/usr/sbin/xinetd", "-dontfork -pidfile " + Path.Combine(Folder, "xinetd.pid") + " -f " + Path.Combine(Folder, "xinetd.conf"));
         }

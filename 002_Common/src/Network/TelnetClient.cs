@@ -54,6 +54,7 @@ namespace Common.Network
                 }
                 try
                 {
+                    Close();
                     _client = new TcpClient();
                     _client.Connect(host, port);
                     // Up to 4 × 15000 ms = 60 s for the server to send its first bytes.
@@ -120,6 +121,7 @@ namespace Common.Network
                 }
                 catch (Exception e)
                 {
+                    Close();
                     // Socket error 10060 fails quietly; any other exception is logged before
                     // returning false.
                     if (typeof(SocketException).IsInstanceOfType(e))
@@ -146,12 +148,15 @@ namespace Common.Network
                     {
                         return;
                     }
-                    if (_client.Connected)
+                    if (Utility.IsNotNull(_reader))
                     {
                         _reader.Close();
-                        _client.Client.Close();
-                        _client.Close();
                     }
+                    if (Utility.IsNotNull(_client.Client))
+                    {
+                        _client.Client.Close();
+                    }
+                    _client.Close();
                 }
                 catch
                 {
@@ -170,7 +175,7 @@ namespace Common.Network
                     {
                         return false;
                     }
-                    byte[] buffer = Encoding.ASCII.GetBytes(data.Replace("\0xFF", "\0xFF\0xFF"));
+                    byte[] buffer = Encoding.GetEncoding(28591).GetBytes(data.Replace("\xFF", "\xFF\xFF"));
                     _client.GetStream().Write(buffer, 0, buffer.Length);
                 }
                 catch
@@ -200,7 +205,6 @@ namespace Common.Network
                 int tmp;
                 int verb;
                 int option;
-                char[] buf;
                 StringBuilder sb = new StringBuilder();
                 List<string> endList = new List<string>();
                 if (!_client.Connected)
@@ -250,7 +254,7 @@ namespace Common.Network
                             switch (verb)
                             {
                                 case escByte:
-                                    sb.Append(verb);
+                                    sb.Append((char)verb);
                                     break;
                                 case (int)Verbs.WILL:
                                 case (int)Verbs.WONT:
@@ -287,20 +291,23 @@ namespace Common.Network
                             break;
                         default:
                             sb.Append((char)tmp);
-                            // Takes everything already received in one pass rather than byte by
-                            // byte.
+                            // Takes the text already received in one pass, byte by byte from the
+                            // same stream; a command byte goes to its own case.
                             while (_client.Available > 0)
                             {
-                                buf = new char[_client.Available];
                                 try
                                 {
-                                    _reader.ReadBlock(buf, 0, buf.Length);
+                                    tmp = _client.GetStream().ReadByte();
                                 }
                                 catch
                                 {
                                     break;
                                 }
-                                sb.Append(buf);
+                                if (tmp == escByte)
+                                {
+                                    goto case escByte;
+                                }
+                                sb.Append((char)tmp);
                             }
                             break;
                     }
@@ -379,8 +386,8 @@ namespace Common.Network
 
         private bool IsServerReady(string reply)
         {
-            // True when '#', '$' or '>' appears anywhere in the reply, not only at its end.
-            if (reply.Trim().LastIndexOf("#") > -1 || reply.Trim().LastIndexOf("$") > -1 || reply.Trim().LastIndexOf(">") > -1)
+            // True when the reply ends with '#', '$' or '>', as a shell prompt does.
+            if (reply.Trim().EndsWith("#") || reply.Trim().EndsWith("$") || reply.Trim().EndsWith(">"))
             {
                 return true;
             }
