@@ -181,6 +181,14 @@ namespace Tests
             Assert.Equal(Kind.Second, read.Kind);
             Assert.Equal(record.Inner, read.Inner);
             Assert.True(read.Flag);
+
+            // A string field left at its default, null, is written as an empty string.
+            stream = new MemoryStream();
+            new StructBinaryWriter(stream).WriteStructure(new Record { Number = 1 }, alignment);
+            stream.Position = 0;
+            read = (Record)new StructBinaryReader(stream).ReadStructrue(typeof(Record), alignment);
+            Assert.Equal(1, read.Number);
+            Assert.Equal("", read.Name.TrimEnd('\0'));
         }
 
         [Fact]
@@ -252,10 +260,12 @@ namespace Tests
         {
             public List<int> Items = new List<int>();
             public int ThreadId;
+            public int Delay;
 
             public override void DoEvent(int data)
             {
                 ThreadId = Thread.CurrentThread.ManagedThreadId;
+                Thread.Sleep(Delay);
                 lock (Items) Items.Add(data);
             }
         }
@@ -273,8 +283,16 @@ namespace Tests
                 }
                 WaitFor(() => collector.Items.Count == 50);
                 executer.Stop();
+
+                // Started again, Stop waits for the new worker to finish its item and end.
+                collector.Delay = 300;
+                Assert.True(executer.Start());
+                executer.Execute(50);
+                WaitFor(() => executer.QueueEventCount == 0);
+                executer.Stop();
+                Assert.Equal(51, collector.Items.Count);
             }
-            Assert.Equal(System.Linq.Enumerable.Range(0, 50), collector.Items);
+            Assert.Equal(System.Linq.Enumerable.Range(0, 51), collector.Items);
             Assert.NotEqual(Thread.CurrentThread.ManagedThreadId, collector.ThreadId);
         }
 

@@ -115,6 +115,7 @@ namespace Tests
                 Assert.Equal(new byte[] { 2, 3, 4 }, data);
 
                 Assert.False(writer.Write(new byte[1025]));
+                Assert.True(reader.Read(out data, 0, 1024));
                 Assert.False(reader.Read(out data, -1, 2));
                 Assert.False(reader.Read(out data, 1000, 100));
                 Assert.False(reader.Read(out data, 0, 0));

@@ -109,7 +109,7 @@ namespace Common
                     {
                         try
                         {
-                            File.Copy(_fileName, _fileName + "_" + DateTime.Now.ToString("yyyyMMddhhmmss") + ".bak", true);
+                            File.Copy(_fileName, _fileName + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".bak", true);
                         }
                         catch (Exception ex)
                         {
@@ -140,15 +140,17 @@ namespace Common
                             {
                                 table.Rows.Add(key, _profileDic[key]);
                             }
+                            _changed = false;
                         }
                         // WriteSchema stores the column types so ReadXml in Load can rebuild the
                         // table.
                         table.WriteXml(_fileName, XmlWriteMode.WriteSchema);
                     }
-                    _changed = false;
                 }
-                catch
+                catch (Exception e)
                 {
+                    _changed = true;
+                    Utility.WriteLog("Failed to save profile file, exception=" + e.ToString());
                     //覆盖旧的损坏的文件
                     if (File.Exists(_fileName + ".bak"))
                     {

@@ -212,7 +212,7 @@ namespace Common
             {
                 return false;
             }
-            if (startIndex + length > MEM_SIZE - 1)
+            if (startIndex + length > MEM_SIZE)
             {
                 return false;
             }

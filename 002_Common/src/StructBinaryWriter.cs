@@ -94,7 +94,8 @@ namespace Common
                 }
                 else if (fieldType == typeof(string))
                 {
-                    string value = (string)info.GetValue(st);
+                    // A null string is written as an empty one.
+                    string value = (string)info.GetValue(st) ?? string.Empty;
                     // A shorter string is padded with '\0' up to SizeConst characters, so "abc"
                     // with SizeConst 8 gains 5. Longer strings are not cut, and BinaryWriter still
                     // adds its length prefix.

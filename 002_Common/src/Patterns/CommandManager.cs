@@ -78,6 +78,7 @@ namespace Common.Patterns
                         else
                         {
                             CurrentIndex--;
+                            EnableRedo();
                         }
                     }
                 }

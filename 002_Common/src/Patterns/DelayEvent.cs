@@ -183,6 +183,11 @@ namespace Common.Patterns
                 return true;
             }
             KeepRunning = true;
+            // A stop signal left by an earlier worker must not end the wait for this one.
+            lock (_objStop)
+            {
+                _stop.Reset();
+            }
             try
             {
                 _executingThread = new Thread(DoEvent);

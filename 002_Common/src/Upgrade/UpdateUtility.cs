@@ -88,6 +88,7 @@ namespace Common.Upgrade
             if (_checktimer == null)
             {
                 _checktimer = new System.Timers.Timer();
+                _checktimer.Elapsed += new ElapsedEventHandler(_checktimer_Elapsed);
             }
             // Random interval from 120000 ms up to, but not including, 600000 ms.
             _checktimer.Interval = _randomInterval.Next(CheckInterval / 5, CheckInterval);
