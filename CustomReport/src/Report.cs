@@ -18,7 +18,7 @@ namespace CustomReport
 		private System.Drawing.Image _thumbnail   	 = new Bitmap(1, 1);
 
 		//設定檔資訊
-		private string _fileiInfo                    = string.Empty;
+		private string _fileInfo                    = string.Empty;
 		private ArrayList      _accessory            = new ArrayList();   
 
 		//頁面規格
@@ -53,8 +53,8 @@ namespace CustomReport
 		/// </summary>
 		public string FileInfo
 		{
-			get { return _fileiInfo; }
-			set {_fileiInfo = value;}
+			get { return _fileInfo; }
+			set {_fileInfo = value;}
 		}
 
 		/// <summary>
@@ -116,7 +116,7 @@ namespace CustomReport
 				//讀取縮圖
 				ThumbnailImage = (System.Drawing.Image)serializer.Deserialize(fs);
 				//讀取檔案讀取
-				_fileiInfo = (string)serializer.Deserialize(fs);
+				_fileInfo = (string)serializer.Deserialize(fs);
 				//讀取附屬裝置
 				_accessory = (ArrayList)serializer.Deserialize(fs);
 
@@ -143,7 +143,7 @@ namespace CustomReport
 			{
 				BinaryFormatter serializer = new BinaryFormatter();
 				serializer.Serialize(fs, _thumbnail);
-				serializer.Serialize(fs, _fileiInfo);
+				serializer.Serialize(fs, _fileInfo);
 				serializer.Serialize(fs, _accessory);
 
 				serializer.Serialize(fs, _pageWidth);

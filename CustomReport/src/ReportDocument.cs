@@ -21,27 +21,27 @@ namespace CustomReport
 		/// </summary>
 		public IDocumentElement this[int index]{
 			get{ return (IDocumentElement)_elements[index]; }
-			set{ _elements[index] = (object)value; }
+			set{ _elements[index] = value; }
 		}
 		/// <summary>
-		/// Untyped list, so every public member casts to and from IDocumentElement to keep the
+		/// Untyped list, so every public member takes or returns IDocumentElement to keep the
 		/// stored items of that one type.
 		/// </summary>
 		private ArrayList _elements = new ArrayList();
 
-		public void Add(IDocumentElement item){ _elements.Add( (object)item ); }
+		public void Add(IDocumentElement item){ _elements.Add( item ); }
 		public void Clear(){ _elements.Clear(); }
 		/// <summary>
 		/// Uses the element's Equals, which these element classes leave as reference equality, so
 		/// only the same instance matches.
 		/// </summary>
-		public bool Contains( IDocumentElement item ){ return _elements.Contains( (object)item );}
+		public bool Contains( IDocumentElement item ){ return _elements.Contains( item );}
 		public void RemoveAt( int index ){ _elements.RemoveAt(index); }
 		/// <summary>
 		/// Index may equal Count to append; anything larger or negative throws.
 		/// </summary>
 		public void Insert(int Index,IDocumentElement item){
-			_elements.Insert( Index, (object)item );
+			_elements.Insert( Index, item );
 		}
 	}
 
@@ -101,11 +101,11 @@ namespace CustomReport
 			set{_font = value;}
 		}
 		public float ImageWidthPercent{
-			get{ return (float)0; }
+			get{ return 0; }
 			set{}
 		}
 		public float ImageHeightPercent{
-			get{ return (float)0; }
+			get{ return 0; }
 			set{}
 		}
 		public int TableColumnWidth{
@@ -165,11 +165,11 @@ namespace CustomReport
 			set{_color = value;}
 		}
 		public float ImageWidthPercent{
-			get{ return (float)0; }
+			get{ return 0; }
 			set{}
 		}
 		public float ImageHeightPercent{
-			get{ return (float)0; }
+			get{ return 0; }
 			set{}
 		}
 		public int TableColumnWidth{
@@ -221,11 +221,11 @@ namespace CustomReport
 			set{  }
 		}
 		public float ImageWidthPercent{
-			get{ return (float)0; }
+			get{ return 0; }
 			set{}
 		}
 		public float ImageHeightPercent{
-			get{ return (float)0; }
+			get{ return 0; }
 			set{}
 		}
 		public int TableColumnWidth{
@@ -295,11 +295,11 @@ namespace CustomReport
 			set{_color = value;}
 		}
 		public float ImageWidthPercent{
-			get{ return (float)0; }
+			get{ return 0; }
 			set{}
 		}
 		public float ImageHeightPercent{
-			get{ return (float)0; }
+			get{ return 0; }
 			set{}
 		}
 		public int TableColumnWidth{
