@@ -31,7 +31,7 @@ namespace Common
             }
             if (alignment)
             {
-                return ReadStructurewithAlignment(structType);
+                return ReadStructureWithAlignment(structType);
             }
             // Fields are filled on a boxed instance, so SetValue changes result itself.
             object result = Activator.CreateInstance(structType);
@@ -134,10 +134,9 @@ namespace Common
         /// <summary>
         /// Reads exactly Marshal.SizeOf(structType) bytes, the size the aligned writer produced.
         /// </summary>
-        private object ReadStructurewithAlignment(Type structType)
+        private object ReadStructureWithAlignment(Type structType)
         {
-            byte[] data = new byte[System.Runtime.InteropServices.Marshal.SizeOf(structType)];
-            data = ReadBytes(data.Length);
+            byte[] data = ReadBytes(System.Runtime.InteropServices.Marshal.SizeOf(structType));
             return Utility.Bytes2Obj(data, structType);
         }
     }

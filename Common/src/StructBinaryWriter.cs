@@ -34,7 +34,7 @@ namespace Common
             }
             if (alignment)
             {
-                WtriewithAlign(st);
+                WriteWithAlignment(st);
                 return;
             }
 
@@ -142,7 +142,7 @@ namespace Common
         /// padding and fixed-size MarshalAs fields. The array is pinned so the copy target cannot
         /// move.
         /// </summary>
-        private void WtriewithAlign(object st)
+        private void WriteWithAlignment(object st)
         {
             byte[] data = new byte[Marshal.SizeOf(st)];
             GCHandle handle = GCHandle.Alloc(data, GCHandleType.Pinned);
