@@ -64,12 +64,10 @@ namespace Common
 
         public bool ContainsKey(string key)
         {
-            bool result;
             lock (_profileDic)
             {
-                result = _profileDic.ContainsKey(key);
+                return _profileDic.ContainsKey(key);
             }
-            return result;
         }
 
         /// <summary>

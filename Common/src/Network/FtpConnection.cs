@@ -93,7 +93,6 @@ namespace Common.Network
         public static string GetRootDirectory()
         {
             FtpWebResponse response=null;
-            StreamReader reader=null;
             try
             {
                 FtpWebRequest request = CreateRequest("/", true);
@@ -105,7 +104,6 @@ namespace Common.Network
             catch { return null; }
             finally
             {
-                if (Utility.IsNotNull(reader)) { reader.Close(); }
                 if (Utility.IsNotNull(response)) { response.Close(); }
             }
         }
@@ -376,8 +374,7 @@ namespace Common.Network
                 request.Method = "RETR";
                 response = (FtpWebResponse)request.GetResponse();
                 reader = new StreamReader(response.GetResponseStream());
-                string str=reader.ReadToEnd();
-                return str;
+                return reader.ReadToEnd();
             }
             catch { return null; }
             finally

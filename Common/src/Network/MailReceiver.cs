@@ -37,7 +37,6 @@ namespace Common.Network
         public static bool TestRecieveEmail(string pop3Address, int port, string username, string password)
         {
             BackgroundWorker bw;
-            bool returnBool;
             try
             {
                 bw = new BackgroundWorker();
@@ -52,16 +51,14 @@ namespace Common.Network
                 }
                 lock (_obj)
                 {
-                    returnBool = (bool)args[4]; // 本次检测的结果
-                    return returnBool;
+                    return (bool)args[4]; // 本次检测的结果
                 }//lock
 
             }
             catch
             {
-                returnBool = false;
+                return false;
             }
-            return returnBool;
         }
 
         private static void bw_DoWork(object sender, DoWorkEventArgs e)

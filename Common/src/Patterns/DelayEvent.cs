@@ -246,12 +246,10 @@ namespace Common.Patterns
         {
             get
             {
-                bool result;
                 lock (_objKeepRunning)
                 {
-                    result = _keepRunning;
+                    return _keepRunning;
                 }
-                return result;
             }
             private set
             {
@@ -306,24 +304,20 @@ namespace Common.Patterns
 
         private T Dequeue()
         {
-            T tVar;
             lock (_objQueue)
             {
-                tVar = _eventQueue.Dequeue();
+                return _eventQueue.Dequeue();
             }
-            return tVar;
         }
 
         private int EventCount
         {
             get
             {
-                int count;
                 lock (_objQueue)
                 {
-                    count = _eventQueue.Count;
+                    return _eventQueue.Count;
                 }
-                return count;
             }
         }
 
