@@ -65,18 +65,18 @@ namespace Common.Network
         private static FtpWebRequest CreateRequest(string uri, bool isFolder, bool passive)
         {
             // 端口号紧跟主机名，放在 Init 指定的文件夹之前。
-            string tempStr = (_uri.Contains("/") ? _uri.Insert(_uri.IndexOf('/'), ":" + _port) : _uri + ":" + _port) + "/" + uri;
-            while (tempStr.Contains("//"))
+            string url = (_uri.Contains("/") ? _uri.Insert(_uri.IndexOf('/'), ":" + _port) : _uri + ":" + _port) + "/" + uri;
+            while (url.Contains("//"))
             {
-                tempStr = tempStr.Replace("//", "/");
+                url = url.Replace("//", "/");
             }
-            tempStr = "ftp://" + tempStr;
-            if (isFolder && !tempStr.EndsWith("/"))
+            url = "ftp://" + url;
+            if (isFolder && !url.EndsWith("/"))
             {
-                tempStr += "/";
+                url += "/";
             }
 
-            Uri requestUri = new Uri(tempStr);
+            Uri requestUri = new Uri(url);
 
             FtpWebRequest req = (FtpWebRequest)FtpWebRequest.Create(requestUri);
             req.UseBinary = true;

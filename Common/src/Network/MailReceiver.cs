@@ -223,13 +223,13 @@ namespace Common.Network
         public static string[] GetMailSubject(string pop3Address, int port, string username, string password, int[] ids)
         {
             if (Utility.IsNull(ids)) { return null; }
-            string[] intArray = new string[ids.Length];
+            string[] idStrings = new string[ids.Length];
             for (int i = 0; i < ids.Length; i++)
             {
-                intArray[i] = ids[i].ToString();
+                idStrings[i] = ids[i].ToString();
             }
 
-            return GetMailSubject(pop3Address, port, username, password, intArray);
+            return GetMailSubject(pop3Address, port, username, password, idStrings);
         }
 
         /// <summary>
@@ -341,13 +341,13 @@ namespace Common.Network
         public static bool DeleteMail(string pop3Address, int port, string username, string password, int[] ids)
         {
             if (Utility.IsNull(ids)) { return false; }
-            string[] intArray = new string[ids.Length];
+            string[] idStrings = new string[ids.Length];
             for (int i = 0; i < ids.Length; i++)
             {
-                intArray[i] = ids[i].ToString();
+                idStrings[i] = ids[i].ToString();
             }
 
-            return DeleteMail(pop3Address, port, username, password, intArray);
+            return DeleteMail(pop3Address, port, username, password, idStrings);
         }
 
         /// <summary>

@@ -31,7 +31,7 @@ namespace Common.Network
         private StreamReader _reader;
         private readonly int ShortWaitTime = 5000;
         private readonly int LongWaitTime = 15000;
-        private readonly string CRLF = "\n";
+        private readonly string NewLine = "\n";
 
         public bool Connect(string host, string userName, string password)
         {
@@ -85,8 +85,8 @@ namespace Common.Network
                         }
                         return false;
                     }
-                    // Lines end with the CRLF field's value, a single line feed.
-                    if (!Send(userName + CRLF))
+                    // Lines end with NewLine, a single line feed.
+                    if (!Send(userName + NewLine))
                     {
                         return false;
                     }
@@ -108,7 +108,7 @@ namespace Common.Network
                         }
                         return false;
                     }
-                    if (!Send(password + CRLF))
+                    if (!Send(password + NewLine))
                     {
                         return false;
                     }
@@ -406,8 +406,8 @@ namespace Common.Network
                 {
                     return false;
                 }
-                DateTime deadLine = DateTime.Now;
-                while ((DateTime.Now - deadLine).TotalMilliseconds < millisecondsTimeout)
+                DateTime start = DateTime.Now;
+                while ((DateTime.Now - start).TotalMilliseconds < millisecondsTimeout)
                 {
                     if (_client.Available > 0)
                     {
