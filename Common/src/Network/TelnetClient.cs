@@ -122,12 +122,12 @@ namespace Common.Network
                 catch (Exception e)
                 {
                     Close();
-                    // Socket error 10060 fails quietly; any other exception is logged before
+                    // A timed-out connection fails quietly; any other exception is logged before
                     // returning false.
                     if (typeof(SocketException).IsInstanceOfType(e))
                     {
                         SocketException SE = (SocketException)e;
-                        if (SE.ErrorCode == 10060)
+                        if (SE.ErrorCode == (int)SocketError.TimedOut)
                         {
                             return false;
                         }
@@ -201,7 +201,7 @@ namespace Common.Network
         {
             lock (_objClient)
             {
-                const int escByte = 255;
+                const int escByte = (int)Verbs.IAC;
                 int tmp;
                 int verb;
                 int option;
